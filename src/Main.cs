@@ -404,7 +404,7 @@ namespace Terragen2Sandbox
         }
 
         /// <summary>
-        /// ShowDialog blocks until RunWorkerCompleted hides the dialog. Code after RunLongTask
+        /// ShowDialog blocks until RunWorkerCompleted closes the dialog. Code after RunLongTask
         /// therefore runs only once the worker has finished.
         /// </summary>
         private void RunLongTask(taskMode task)
@@ -689,14 +689,14 @@ namespace Terragen2Sandbox
         }
 
         /// <summary>
-        /// Hiding the dialog ends ShowDialog in RunLongTask. The field is cleared so no later code
-        /// uses the closed dialog.
+        /// Closing the dialog ends ShowDialog in RunLongTask and enables Main again. The field is
+        /// cleared so no later code uses the closed dialog.
         /// </summary>
         private void asyncWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             if (progressDialog != null)
             {
-                progressDialog.Hide();
+                progressDialog.Close();
                 progressDialog = null;
             }
 
