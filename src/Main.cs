@@ -103,14 +103,16 @@ namespace Terragen2Sandbox
             if (!ReadTerChunks())
                 return;
 
+            max = 0;
             RunLongTask(taskMode.readTer);
 
-            // On cancel the partial arrays are dropped, and the save buttons keep their previous
-            // state.
+            // On cancel the partial arrays are dropped, and the save buttons are disabled.
             if (operationCancel)
             {
                 aElevations = null;
                 Grays = null;
+                button2.Enabled = false;
+                button4.Enabled = false;
                 operationCancel = false;
                 bReader.Close();
                 stream.Close();
@@ -334,12 +336,15 @@ namespace Terragen2Sandbox
 
             label1.Text = "Map size: " + size + ", " + size;
 
+            max = 0;
             RunLongTask(taskMode.readRaw);
 
             if (operationCancel)
             {
                 aElevations = null;
                 Grays = null;
+                button2.Enabled = false;
+                button4.Enabled = false;
                 bReader.Close();
                 stream.Close();
                 operationCancel = false;
@@ -430,13 +435,12 @@ namespace Terragen2Sandbox
             if (e.Argument.ToString() == taskMode.readTer.ToString())
             {
                 int rows;
-                // The .ter grid is (size + 1) × (size + 1). Rows are filled from size down to 1,
-                // so row 0 stays zero.
+                // The .ter grid is (size + 1) × (size + 1). Rows are filled from size down to 0.
                 aElevations = new ushort[size + 1, size + 1];
                 Grays = new byte[size + 1, size + 1];
                 baseV = 256.0f / 65536.0f;
 
-                for (rows = size; rows > 0; rows--)
+                for (rows = size; rows >= 0; rows--)
                 {
                     for (i = 0; i < (size + 1); i++)
                     {
