@@ -52,11 +52,7 @@ namespace Terragen2Sandbox.Tests
                 Open(main, "ReadRawFile", path);
 
                 Assert.Equal("Map size: 256, 256", Get<Label>(main, "label1").Text);
-                Assert.NotNull(Get<Panel>(main, "panel1").BackgroundImage);
-                Assert.True(Get<Button>(main, "button2").Enabled);
-                Assert.True(Get<Button>(main, "button4").Enabled);
-                Assert.True(main.Enabled);
-                Assert.Empty(messages);
+                AssertPreviewShownAndSavesEnabled(main);
             });
         }
 
@@ -74,11 +70,7 @@ namespace Terragen2Sandbox.Tests
                     "Height scale: 100", "BaseHeight: 10", path };
                 string gap = Environment.NewLine + Environment.NewLine;
                 Assert.Equal(string.Join(gap, lines), Get<Label>(main, "label1").Text);
-                Assert.NotNull(Get<Panel>(main, "panel1").BackgroundImage);
-                Assert.True(Get<Button>(main, "button2").Enabled);
-                Assert.True(Get<Button>(main, "button4").Enabled);
-                Assert.True(main.Enabled);
-                Assert.Empty(messages);
+                AssertPreviewShownAndSavesEnabled(main);
             });
         }
 
@@ -273,6 +265,18 @@ namespace Terragen2Sandbox.Tests
             typeof(Main).GetField("stream", Private).SetValue(main, stream);
             typeof(Main).GetField("filePath", Private).SetValue(main, path);
             typeof(Main).GetMethod(method, Private).Invoke(main, null);
+        }
+
+        /// <summary>
+        /// What a good open leaves: the preview, both Save buttons and Main enabled, no message.
+        /// </summary>
+        private void AssertPreviewShownAndSavesEnabled(Main main)
+        {
+            Assert.NotNull(Get<Panel>(main, "panel1").BackgroundImage);
+            Assert.True(Get<Button>(main, "button2").Enabled);
+            Assert.True(Get<Button>(main, "button4").Enabled);
+            Assert.True(main.Enabled);
+            Assert.Empty(messages);
         }
 
         private static T Get<T>(Main main, string field)
