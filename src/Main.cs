@@ -59,8 +59,9 @@ namespace Terragen2Sandbox
         /// </summary>
         private enum taskMode { readTer=0, writePgm, readRaw, writeRaw };
         /// <summary>
-        /// Set by the worker when the dialog's Cancel is seen. Callers must clear it after cleaning
-        /// up, or the next task is treated as cancelled.
+        /// Set by the worker when the dialog's Cancel is seen, and on completion when the worker
+        /// failed. Callers must clear it after cleaning up, or the next task is treated as
+        /// cancelled.
         /// </summary>
         private bool operationCancel;
         /// <summary>
@@ -95,18 +96,31 @@ namespace Terragen2Sandbox
         /// </summary>
         private void ReadTerFile()
         {
+            ushort prevSize = size;
             bReader = new BinaryReader(stream);
 
             if (!ReadTerHead())
+            {
+                bReader.Close();
+                stream.Close();
                 return;
+            }
 
+            // A refused file may have read its SIZE already. The loaded map keeps its own size,
+            // so its heights are still saved whole.
             if (!ReadTerChunks())
+            {
+                size = prevSize;
+                bReader.Close();
+                stream.Close();
                 return;
+            }
 
             max = 0;
             RunLongTask(taskMode.readTer);
 
-            // On cancel the partial arrays are dropped, and the save buttons are disabled.
+            // On cancel or failure the partial arrays are dropped, and the save buttons are
+            // disabled.
             if (operationCancel)
             {
                 aElevations = null;
@@ -160,13 +174,16 @@ namespace Terragen2Sandbox
 
         /// <summary>
         /// SIZE and ALTW are required. XPTS, YPTS, SCAL, CRAD and CRVM are optional, and a missing
-        /// one keeps its prior field value. The info text shows 0 as "Not found".
+        /// one stays 0. The info text shows 0 as "Not found".
         /// </summary>
         private bool ReadTerChunks()
         {
             long pos;
             string token = "";
             prevPos = 0;
+            xpts = ypts = 0;
+            scalX = scalY = scalZ = crad = 0;
+            crvm = 0;
             pos = FindTerChunk(cSIZE);
             if (pos == -1)
             {
@@ -331,6 +348,8 @@ namespace Terragen2Sandbox
             if (!validFile)
             {
                 MessageBox.Show("Image must be square and power of two e.g. 1024x1024." + Environment.NewLine + "Only 16-bit grayscale heightmaps supported.");
+                bReader.Close();
+                stream.Close();
                 return;
             }
 
@@ -414,9 +433,12 @@ namespace Terragen2Sandbox
         /// </summary>
         private void RunLongTask(taskMode task)
         {
-            progressDialog = new Progress();
-            asyncWorker.RunWorkerAsync(task);
-            progressDialog.ShowDialog(this);
+            // A dialog shown modally is not disposed by Close, so it is disposed here.
+            using (progressDialog = new Progress())
+            {
+                asyncWorker.RunWorkerAsync(task);
+                progressDialog.ShowDialog(this);
+            }
             progressDialog = null;
         }
 
@@ -614,6 +636,8 @@ namespace Terragen2Sandbox
             Grays = null;
             bitmap.UnlockBits(bData);
 
+            if (prevBitmap != null)
+                prevBitmap.Dispose();
             // The preview is scaled to the panel's client area. With a 352-pixel panel, a 1024 map
             // shrinks to about a third.
             prevBitmap = ResizeBitmap(bitmap, panel1.ClientSize.Width, panel1.ClientSize.Height);
@@ -704,11 +728,12 @@ namespace Terragen2Sandbox
                 progressDialog = null;
             }
 
-            // An exception in DoWork arrives here and is only shown. The caller's cleanup after
-            // RunLongTask still runs.
+            // An exception in DoWork arrives here and is shown. It is then treated as a cancel, so
+            // the caller's cleanup after RunLongTask drops the partial data or file.
             if (e.Error != null)
             {
                 MessageBox.Show(e.Error.Message);
+                operationCancel = true;
                 return;
             }
 

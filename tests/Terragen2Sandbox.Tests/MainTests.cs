@@ -77,6 +77,7 @@ namespace Terragen2Sandbox.Tests
         /// <summary>
         /// The .ter's heights come second, after a .raw that reaches higher, so the header must
         /// carry the .ter's own maximum. Its file's last row is the grid's row 0, the first written.
+        /// A larger .ter refused after it leaves its size in place.
         /// </summary>
         [Fact]
         public void SavePgm_WritesHeaderAndHeightsOfTheMapOpenedLast()
@@ -84,12 +85,14 @@ namespace Terragen2Sandbox.Tests
             short[] heights = TerHeights();
             string raw = Write("high.raw", Raw(Enumerable.Repeat((ushort)60000, 256 * 256).ToArray()));
             string ter = Write("map.ter", Ter("TERRAGENTERRAIN ", "", 30, heights));
+            string refused = Write("refused.ter", Ter("TERRAGENTERRAIN ", "ALTW", 30, new short[81]));
             string pgm = Path.Combine(folder, "map.pgm");
 
             OnUiThread(main =>
             {
                 Open(main, "ReadRawFile", raw);
                 Open(main, "ReadTerFile", ter);
+                Open(main, "ReadTerFile", refused);
                 Save(main, "WritePgmFile", pgm);
             });
 
@@ -175,6 +178,7 @@ namespace Terragen2Sandbox.Tests
                 Write("size.ter", Ter("TERRAGENTERRAIN ", "SIZE", 30, heights)),
                 Write("altw.ter", Ter("TERRAGENTERRAIN ", "ALTW", 30, heights)),
                 Write("scal.ter", Ter("TERRAGENTERRAIN ", "", 60, heights)),
+                Write("cut.ter", Ter("TERRAGENTERRAIN ", "", 30, heights).Take(100).ToArray()),
             };
 
             OnUiThread(main =>
@@ -195,6 +199,7 @@ namespace Terragen2Sandbox.Tests
                 "Error reading data: Chunk SIZE not found",
                 "Error reading data: Chunk ALTW not found",
                 "Error reading data: Terrain have non-uniform scaling",
+                "Unable to read beyond the end of the stream.",
             }, messages);
         }
 
