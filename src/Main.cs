@@ -31,7 +31,7 @@ namespace Terragen2Sandbox
         private string filePath;
 
         private Bitmap bitmap;
-        private Bitmap prevBitmap;
+        private Bitmap previewBitmap;
         private BitmapData bData;
         private byte[] bDataArray;
 
@@ -179,7 +179,7 @@ namespace Terragen2Sandbox
         private bool ReadTerChunks()
         {
             long pos;
-            string token = "";
+            string info = "";
             prevPos = 0;
             xpts = ypts = 0;
             scalX = scalY = scalZ = crad = 0;
@@ -263,30 +263,30 @@ namespace Terragen2Sandbox
             HeightScale = bReader.ReadInt16();
             BaseHeight = bReader.ReadInt16();
 
-            token += "Map size: " + size + ", " + size + Environment.NewLine + Environment.NewLine;
+            info += "Map size: " + size + ", " + size + Environment.NewLine + Environment.NewLine;
             if (xpts == 0)
-                token += "Num of x points: Not found" + Environment.NewLine + Environment.NewLine;
+                info += "Num of x points: Not found" + Environment.NewLine + Environment.NewLine;
             else
-                token += "Num of x points: " + xpts + Environment.NewLine + Environment.NewLine;
+                info += "Num of x points: " + xpts + Environment.NewLine + Environment.NewLine;
             if (ypts == 0)
-                token += "Num of y points: Not found" + Environment.NewLine + Environment.NewLine;
+                info += "Num of y points: Not found" + Environment.NewLine + Environment.NewLine;
             else
-                token += "Num of y points: " + ypts + Environment.NewLine + Environment.NewLine;
+                info += "Num of y points: " + ypts + Environment.NewLine + Environment.NewLine;
             if (scalX == 0)
-                token += "Metres per terrain unit: Not found" + Environment.NewLine + Environment.NewLine;
+                info += "Metres per terrain unit: Not found" + Environment.NewLine + Environment.NewLine;
             else
-                token += "Metres per terrain unit: " + (int)scalX + Environment.NewLine + Environment.NewLine;
+                info += "Metres per terrain unit: " + (int)scalX + Environment.NewLine + Environment.NewLine;
             if (crad == 0)
-                token += "Radius of planet: Not found" + Environment.NewLine + Environment.NewLine;
+                info += "Radius of planet: Not found" + Environment.NewLine + Environment.NewLine;
             else
-                token += "Radius of planet: " + crad + Environment.NewLine + Environment.NewLine;
-            token += "Spherical projection: " + (crvm == 0 ? "false" : "true") + Environment.NewLine + Environment.NewLine;
-            token += "Height scale: " + HeightScale + Environment.NewLine + Environment.NewLine;
-            token += "BaseHeight: " + BaseHeight + Environment.NewLine + Environment.NewLine;
+                info += "Radius of planet: " + crad + Environment.NewLine + Environment.NewLine;
+            info += "Spherical projection: " + (crvm == 0 ? "false" : "true") + Environment.NewLine + Environment.NewLine;
+            info += "Height scale: " + HeightScale + Environment.NewLine + Environment.NewLine;
+            info += "BaseHeight: " + BaseHeight + Environment.NewLine + Environment.NewLine;
 
-            token += filePath;
-            label1.Text = token;
-            token = "";
+            info += filePath;
+            label1.Text = info;
+            info = "";
 
             return true;
         }
@@ -444,15 +444,15 @@ namespace Terragen2Sandbox
 
         private void asyncWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            int i, temp, j;
-            short temp2;
-            float baseV, baseV2;
+            int i, rowsSinceUpdate, rowsPerUpdate;
+            short valuesOnLine;
+            float grayScale;
 
-            temp = 0;
+            rowsSinceUpdate = 0;
             i = 0;
             // Progress is updated every size / 50 rows. For size 1024 that is every 20 rows. Below
-            // 50, j is 0 and the bar updates every row.
-            j = size / 50;
+            // 50, rowsPerUpdate is 0 and the bar updates every row.
+            rowsPerUpdate = size / 50;
 
             if (e.Argument.ToString() == taskMode.readTer.ToString())
             {
@@ -460,7 +460,7 @@ namespace Terragen2Sandbox
                 // The .ter grid is (size + 1) × (size + 1). Rows are filled from size down to 0.
                 aElevations = new ushort[size + 1, size + 1];
                 Grays = new byte[size + 1, size + 1];
-                baseV = 256.0f / 65536.0f;
+                grayScale = 256.0f / 65536.0f;
 
                 for (rows = size; rows >= 0; rows--)
                 {
@@ -479,7 +479,7 @@ namespace Terragen2Sandbox
                         aElevations[rows, i] = (ushort)Elevation;
                         // 256 / 65536 maps 16-bit heights to 0..255. For example, 40000 × 256 /
                         // 65536 = 156.25, which becomes 156.
-                        Grays[rows, i] = (byte)(((float)Elevation) * baseV);
+                        Grays[rows, i] = (byte)(((float)Elevation) * grayScale);
                         // Cancel is checked per sample, so stopping takes effect within one value.
                         if (progressDialog.Cancel)
                         {
@@ -489,32 +489,32 @@ namespace Terragen2Sandbox
                         }
                     }
 
-                    temp++;
-                    if (temp >= j)
+                    rowsSinceUpdate++;
+                    if (rowsSinceUpdate >= rowsPerUpdate)
                     {
                         // Counts rows done, since rows runs downward. For size 1024 at row 512,
                         // 512 × 50 / 1024 = 25.
                         progressDialog.progressBar1.Invoke(new MethodInvoker(delegate() { progressDialog.progressBar1.Value = Convert.ToInt32((Math.Abs((rows - size)) * (50 / (double)size))); }));
-                        temp = 0;
+                        rowsSinceUpdate = 0;
                     }
                 }
             }
 
             if (e.Argument.ToString() == taskMode.writePgm.ToString())
             {
-                temp2 = 0;
+                valuesOnLine = 0;
                 for (int rows = 0; rows < size; rows++)
                 {
                     for (i = 0; i < size; i++)
                     {
                         pgmWriter.Write(Convert.ToString(aElevations[rows, i]) + " ");
-                        temp2++;
+                        valuesOnLine++;
 
                         // Ends a line after every 8 values, independent of row boundaries.
-                        if (temp2 > 7)
+                        if (valuesOnLine > 7)
                         {
                             pgmWriter.Write(Environment.NewLine);
-                            temp2 = 0;
+                            valuesOnLine = 0;
                         }
 
                         if (progressDialog.Cancel)
@@ -525,12 +525,12 @@ namespace Terragen2Sandbox
                         }
                     }
 
-                    temp++;
-                    if (temp >= j)
+                    rowsSinceUpdate++;
+                    if (rowsSinceUpdate >= rowsPerUpdate)
                     {
                         // For size 1024 at row 512, the value is 512 × 50 / 1024 = 25.
                         progressDialog.progressBar1.Invoke(new MethodInvoker(delegate() { progressDialog.progressBar1.Value = Convert.ToInt32((rows * (50 / (double)size))); }));
-                        temp = 0;
+                        rowsSinceUpdate = 0;
                     }
                 }
             }
@@ -540,7 +540,7 @@ namespace Terragen2Sandbox
                 int rows;
                 aElevations = new ushort[size, size];
                 Grays = new byte[size, size];
-                baseV2 = 256.0f / 65536.0f;
+                grayScale = 256.0f / 65536.0f;
 
                 for (rows = 0; rows < size; rows++)
                 {
@@ -552,7 +552,7 @@ namespace Terragen2Sandbox
 
                         if (max < aElevations[rows, i])
                             max = aElevations[rows, i];
-                        Grays[rows, i] = (byte)(((float)aElevations[rows, i]) * baseV2);
+                        Grays[rows, i] = (byte)(((float)aElevations[rows, i]) * grayScale);
                         if (progressDialog.Cancel)
                         {
                             operationCancel = true;
@@ -561,11 +561,11 @@ namespace Terragen2Sandbox
                         }
                     }
 
-                    temp++;
-                    if (temp >= j)
+                    rowsSinceUpdate++;
+                    if (rowsSinceUpdate >= rowsPerUpdate)
                     {
                         progressDialog.progressBar1.Invoke(new MethodInvoker(delegate() { progressDialog.progressBar1.Value = Convert.ToInt32((rows * (50 / (double)size))); }));
-                        temp = 0;
+                        rowsSinceUpdate = 0;
                     }
                 }
             }
@@ -587,11 +587,11 @@ namespace Terragen2Sandbox
                         }
                     }
 
-                    temp++;
-                    if (temp >= j)
+                    rowsSinceUpdate++;
+                    if (rowsSinceUpdate >= rowsPerUpdate)
                     {
                         progressDialog.progressBar1.Invoke(new MethodInvoker(delegate() { progressDialog.progressBar1.Value = Convert.ToInt32((rows * (50 / (double)size))); }));
-                        temp = 0;
+                        rowsSinceUpdate = 0;
                     }
                 }
             }
@@ -607,42 +607,42 @@ namespace Terragen2Sandbox
             bData = bitmap.LockBits(new Rectangle(0, 0, size, size), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             // Stride can exceed width × 3 because rows are padded. The buffer covers the whole
             // locked area.
-            int byteM = bData.Height * bData.Stride;
+            int byteCount = bData.Height * bData.Stride;
             int pad = bData.Stride - bData.Width * 3;
-            bDataArray = new byte[byteM];
-            int x = 0;
+            bDataArray = new byte[byteCount];
+            int offset = 0;
 
             // Copying out first keeps the row padding bytes as they were when the whole buffer is
             // copied back.
-            Marshal.Copy(bData.Scan0, bDataArray, 0, byteM);
+            Marshal.Copy(bData.Scan0, bDataArray, 0, byteCount);
             for (int row = 0; row < size; row++)
             {
                 for (int col = 0; col < size; col++)
                 {
                     // Each pixel's offset comes from its row's stride, and the same gray is
                     // written to B, G and R.
-                    x = row * bData.Stride + col * 3;
-                    bDataArray[x] = Grays[row, col];
-                    x++;
-                    bDataArray[x] = Grays[row, col];
-                    x++;
-                    bDataArray[x] = Grays[row, col];
+                    offset = row * bData.Stride + col * 3;
+                    bDataArray[offset] = Grays[row, col];
+                    offset++;
+                    bDataArray[offset] = Grays[row, col];
+                    offset++;
+                    bDataArray[offset] = Grays[row, col];
                 }
-                x += pad;
+                offset += pad;
             }
 
-            Marshal.Copy(bDataArray, 0, bData.Scan0, byteM);
+            Marshal.Copy(bDataArray, 0, bData.Scan0, byteCount);
             bDataArray = null;
             Grays = null;
             bitmap.UnlockBits(bData);
 
-            if (prevBitmap != null)
-                prevBitmap.Dispose();
+            if (previewBitmap != null)
+                previewBitmap.Dispose();
             // The preview is scaled to the panel's client area. With a 352-pixel panel, a 1024 map
             // shrinks to about a third.
-            prevBitmap = ResizeBitmap(bitmap, panel1.ClientSize.Width, panel1.ClientSize.Height);
+            previewBitmap = ResizeBitmap(bitmap, panel1.ClientSize.Width, panel1.ClientSize.Height);
             bitmap.Dispose();
-            panel1.BackgroundImage = prevBitmap;
+            panel1.BackgroundImage = previewBitmap;
         }
 
         /// <summary>
