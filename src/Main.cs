@@ -147,9 +147,8 @@ namespace Terragen2Sandbox
         /// </summary>
         private bool ReadTerHead()
         {
-            int i = 0;
             int token;
-            for (; i <= 7; i++)
+            for (int i = 0; i <= 7; i++)
             {
                 token = bReader.ReadChar();
                 if (head[i] != token)
@@ -158,8 +157,7 @@ namespace Terragen2Sandbox
                     return false;
                 }
             }
-            i = 0;
-            for (; i <= 7; i++)
+            for (int i = 0; i <= 7; i++)
             {
                 token = bReader.ReadChar();
                 if (head2[i] != token)
@@ -286,7 +284,6 @@ namespace Terragen2Sandbox
 
             info += filePath;
             label1.Text = info;
-            info = "";
 
             return true;
         }
@@ -310,7 +307,6 @@ namespace Terragen2Sandbox
                 }
                 catch
                 {
-                    token = "";
                     offset++;
                     continue;
                 }
@@ -479,7 +475,7 @@ namespace Terragen2Sandbox
                         aElevations[rows, i] = (ushort)Elevation;
                         // 256 / 65536 maps 16-bit heights to 0..255. For example, 40000 × 256 /
                         // 65536 = 156.25, which becomes 156.
-                        Grays[rows, i] = (byte)(((float)Elevation) * grayScale);
+                        Grays[rows, i] = (byte)(Elevation * grayScale);
                         // Cancel is checked per sample, so stopping takes effect within one value.
                         if (progressDialog.Cancel)
                         {
@@ -552,7 +548,7 @@ namespace Terragen2Sandbox
 
                         if (max < aElevations[rows, i])
                             max = aElevations[rows, i];
-                        Grays[rows, i] = (byte)(((float)aElevations[rows, i]) * grayScale);
+                        Grays[rows, i] = (byte)(aElevations[rows, i] * grayScale);
                         if (progressDialog.Cancel)
                         {
                             operationCancel = true;
